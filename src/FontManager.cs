@@ -73,17 +73,18 @@ public class FontManager : MonoBehaviour
                 fontStd = instance.fontsets[i].fontStd;
                 fontBold = instance.fontsets[i].fontBold;
                 fontCounter = instance.fontsets[i].fontCounter;
+                fontButton = instance.fontsets[i].fontButton;
                 break;
             }
         } 
 
         // Requesting glyphs up front keeps text from rendering with missing characters when first
         // shown.
-        fontCounter.RequestCharactersInTexture(locaChars + "0123456789");
+        fontStd.RequestCharactersInTexture(locaChars + "0123456789");
         fontBold.RequestCharactersInTexture(locaChars + "0123456789");
         fontCounter.RequestCharactersInTexture("0123456789");
 
-		// fontButton is never set from a FontSet, so the first Init falls back to the bold font.
+		// A set without a button font falls back to the bold font.
 		if (fontButton != null)
 		{
 			fontButton.RequestCharactersInTexture(locaChars + "0123456789");
