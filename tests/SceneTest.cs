@@ -54,6 +54,50 @@ public abstract class SceneTest : IDisposable
 		return log.ToString();
 	}
 
+	/// <summary>
+	/// Sets a serialized field, whatever its access, as a scene does.
+	/// </summary>
+	protected static void Set(object _target, string _field, object _value)
+	{
+		for (Type t = _target.GetType(); t != null; t = t.BaseType)
+		{
+			var field = t.GetField(_field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				field.SetValue(_target, _value);
+				return;
+			}
+		}
+		throw new ArgumentException(_field);
+	}
+
+	/// <summary>
+	/// An object under the parent, its components added once it hangs there, so that a scene
+	/// still inactive wakes them only when it is activated.
+	/// </summary>
+	protected static GameObject Child(GameObject _parent, string _name, params Type[] _components)
+	{
+		bool rect = Array.IndexOf(_components, typeof(RectTransform)) >= 0;
+		var go = rect ? new GameObject(_name, typeof(RectTransform)) : new GameObject(_name);
+		go.transform.SetParent(_parent.transform, false);
+		foreach (Type type in _components)
+		{
+			if (type != typeof(RectTransform))
+				go.AddComponent(type);
+		}
+		return go;
+	}
+
+	/// <summary>
+	/// The inactive root that a test builds its scene under.
+	/// </summary>
+	protected static GameObject Root()
+	{
+		var root = new GameObject("scene");
+		root.SetActive(false);
+		return root;
+	}
+
 	protected static void Run(float _seconds, float _deltaTime = 0.02f)
 	{
 		for (float t = 0; t < _seconds - 1e-4f; t += _deltaTime)
