@@ -163,12 +163,14 @@ namespace UnityEngine.Purchasing
 		public void InitiatePurchase(string _productId)
 		{
 			Product product = Array.Find(products.all, p => p.definition.id == _productId);
-			new GameObject("Billing").AddComponent<BillingAnswer>().StartCoroutine(Answer(product, _productId));
+			var answer = new GameObject("Billing").AddComponent<BillingAnswer>();
+			answer.StartCoroutine(Answer(answer, product, _productId));
 		}
 
-		IEnumerator Answer(Product _product, string _productId)
+		IEnumerator Answer(BillingAnswer _answer, Product _product, string _productId)
 		{
 			yield return null;
+			Object.Destroy(_answer.gameObject);
 			if (_product == null)
 			{
 				listener.OnPurchaseFailed(new Product { definition = new ProductDefinition { id = _productId } }, PurchaseFailureReason.ProductUnavailable);
