@@ -221,8 +221,7 @@ namespace Store {
             if (instance.currentCategory == null || !instance.currentCategory.id.Equals(_cat)) {
                 instance.currentCategory = IngameStore.GetCategory(_cat);
             }
-            // A negative _sub keeps the stored subcategory, but the raw _sub is still passed to
-            // SetCategory.
+            // A negative _sub keeps the stored subcategory.
             if (_sub >= 0) {
                 instance.currentSubCategory = _sub;
             }
@@ -232,7 +231,7 @@ namespace Store {
             }
 
             if (instance.currentpage != null) {
-                instance.currentpage.SetCategory(instance.currentCategory, _sub, _showBtnOverview);
+                instance.currentpage.SetCategory(instance.currentCategory, instance.currentSubCategory, _showBtnOverview);
             }
         }
 
