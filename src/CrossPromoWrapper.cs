@@ -22,6 +22,7 @@ public class CrossPromoWrapper : MonoBehaviour
     public string urlFacebookBrowser;
     public string urlFacebookApp;
     public string nameSaveFile = "crosspromo.sav";
+    public string serverURL;
     static CrossPromo.Options options;
     static CrossPromoWrapper instance;
 
@@ -76,6 +77,7 @@ public class CrossPromoWrapper : MonoBehaviour
         options.language = LocaManager.activeLocale;
         options.urlFacebookBrowser = urlFacebookBrowser;
         options.urlFacebookApp = urlFacebookApp;
+        options.serverURL = serverURL;
 
 		if (Application.isEditor)
 		{

@@ -19,7 +19,7 @@ public abstract class SceneTest : IDisposable
 		Host.dataPath = folder;
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		System.IO.Directory.Delete(folder, true);
 	}

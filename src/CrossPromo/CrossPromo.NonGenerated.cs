@@ -96,7 +96,7 @@ namespace CrossPromo
  
         /// <summary>
         /// Tries the requested language, then falls back step by step (e.g. "de-de", "de", "en");
-        /// it stops only when fallback returns null.
+        /// it stops at the first list it takes, or when fallback returns null.
         /// </summary>
         IEnumerator LoadServerList()
         {
@@ -118,6 +118,7 @@ namespace CrossPromo
                     languageUsed = language;
                     state = LoadingState.upToDate;
                     instance.StartCoroutine(DownloadImages());
+                    break;
                 } else {
                     language = GetFallbackLanguage(language);
                     if (string.IsNullOrEmpty(language)) {
@@ -291,7 +292,7 @@ namespace CrossPromo
                         banners[i].isNew = !File.Exists(GetBannerSavePath(_name, _version));
                         return;
                     } else {
-                        RemoveAndDeleteBanner(_name, _version);
+                        RemoveAndDeleteBanner(_name, banners[i].version);
                         isLocal = true;
                         break;
                     }
@@ -366,7 +367,7 @@ namespace CrossPromo
             if (_platform == PlatformID.undef) {
                 return string.Empty;
             } else {
-                string url = serverURL + _appid + "_" + _language;
+                string url = (string.IsNullOrEmpty(options.serverURL) ? serverURL : options.serverURL) + _appid + "_" + _language;
                 switch (_platform) {
                     case PlatformID.ios: return url + "_apple_appstore.txt";
                     case PlatformID.google: return url + "_googleplay.txt";

@@ -45,6 +45,10 @@ namespace CrossPromo
         public string urlFacebookBrowser;
         public string urlFacebookApp;
         public string pathSaveFile;
+        /// <summary>
+        /// Replaces the built-in server address when set.
+        /// </summary>
+        public string serverURL;
     }
 
     /// <summary>
