@@ -6,7 +6,7 @@ public class ImportPopup : MonoBehaviour
 	private OnImportPopupHideDelegate callback;
 
 	/// <summary>
-	/// This static flag is never set to true here.
+	/// True from Show until the popup is hidden again.
 	/// </summary>
 	static bool show = false;
 
@@ -23,6 +23,7 @@ public class ImportPopup : MonoBehaviour
 		Animator anim = GetComponent<Animator> ();
         gameObject.SetActive(true);
 		this.callback = _callback;
+		show = true;
 		anim.SetTrigger ("show");
 
         return false;

@@ -154,7 +154,7 @@ public class IronSourceWrapper : MonoBehaviour
 
 	public static bool IsVideoAvailable()
 	{
-		return IronSource.Agent.isRewardedVideoAvailable ();
+		return Application.isEditor ? instance.editorVideoAvailable : IronSource.Agent.isRewardedVideoAvailable ();
 	}
 
 	/// <summary>
@@ -165,9 +165,12 @@ public class IronSourceWrapper : MonoBehaviour
 	{
 		DebugLog ("ShowVideo " + IronSource.Agent.isRewardedVideoAvailable().ToString ());
 
-		if (IronSource.Agent.isRewardedVideoAvailable())
+		if (IsVideoAvailable())
 		{
-			IronSource.Agent.showRewardedVideo("DefaultRewardedVideo");
+			if (Application.isEditor)
+				instance.StartCoroutine(instance.DummyVideo());
+			else
+				IronSource.Agent.showRewardedVideo("DefaultRewardedVideo");
 		}
 		else
 		{

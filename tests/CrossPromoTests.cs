@@ -22,7 +22,7 @@ public class CrossPromoTests : SceneTest
 	readonly List<string> requests = new List<string>();
 	readonly HttpListener server = new HttpListener();
 	readonly string url;
-	readonly GameObject root = Root();
+	readonly GameObject root;
 	readonly CrossPromoUI ui;
 	readonly GameObject bannerGroup;
 
@@ -37,6 +37,7 @@ public class CrossPromoTests : SceneTest
 
 		typeof(CrossPromo.CrossPromo).GetProperty("initialized").SetValue(null, false);
 		CrossPromo.CrossPromo.onNewBannerCountChanged = delegate { };
+		root = Root();
 		ui = Scene(root);
 		bannerGroup = ui.bannerGroup.gameObject;
 	}

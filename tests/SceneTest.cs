@@ -72,14 +72,17 @@ public abstract class SceneTest : IDisposable
 	}
 
 	/// <summary>
-	/// An object under the parent, its components added once it hangs there, so that a scene
-	/// still inactive wakes them only when it is activated.
+	/// An object under the parent (or, without one, an inactive object of its own), its components
+	/// added once it hangs there, so that a scene still inactive wakes them only when it is activated.
 	/// </summary>
 	protected static GameObject Child(GameObject _parent, string _name, params Type[] _components)
 	{
 		bool rect = Array.IndexOf(_components, typeof(RectTransform)) >= 0;
 		var go = rect ? new GameObject(_name, typeof(RectTransform)) : new GameObject(_name);
-		go.transform.SetParent(_parent.transform, false);
+		if (_parent != null)
+			go.transform.SetParent(_parent.transform, false);
+		else
+			go.SetActive(false);
 		foreach (Type type in _components)
 		{
 			if (type != typeof(RectTransform))
