@@ -78,7 +78,7 @@ public class AdsAndMenuTests : SceneTest
 		Assert.False(AudioListener.pause);
 
 		events.Clear();
-		IronSource.Agent.showError = new IronSourceError(509, "no fill");
+		IronSource.Agent.showError = new IronSourceError("no fill");
 		IronSourceWrapper.ShowVideo();
 		Assert.Equal(new[] { "reward False False" }, events);
 

@@ -103,18 +103,11 @@ public static class IronSourceEvents
 
 public class IronSourceError
 {
-	readonly int code;
 	readonly string description;
 
-	public IronSourceError(int _code, string _description)
+	public IronSourceError(string _description)
 	{
-		code = _code;
 		description = _description;
-	}
-
-	public int getCode()
-	{
-		return code;
 	}
 
 	public string getDescription()

@@ -10,7 +10,7 @@ namespace UnityEngine.Purchasing
 	public enum ProductType { Consumable, NonConsumable }
 	public enum FakeStoreUIMode { Default }
 	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, PaymentDeclined, Unknown }
+	public enum PurchaseFailureReason { ProductUnavailable, PaymentDeclined }
 	public enum PurchaseProcessingResult { Complete, Pending }
 
 	public interface IStoreListener
@@ -40,7 +40,6 @@ namespace UnityEngine.Purchasing
 	{
 		public string id { get; internal set; }
 		public string storeSpecificId { get; internal set; }
-		public ProductType type { get; internal set; }
 	}
 
 	public class ProductMetadata
@@ -97,7 +96,6 @@ namespace UnityEngine.Purchasing
 	public class ConfigurationBuilder : IGooglePlayConfiguration
 	{
 		internal readonly List<Product> products = new List<Product>();
-		internal string publicKey;
 
 		public static ConfigurationBuilder Instance(StandardPurchasingModule _module)
 		{
@@ -111,7 +109,6 @@ namespace UnityEngine.Purchasing
 
 		public void SetPublicKey(string _key)
 		{
-			publicKey = _key;
 		}
 
 		public ConfigurationBuilder AddProduct(string _id, ProductType _type, IDs _storeIDs)
@@ -119,7 +116,7 @@ namespace UnityEngine.Purchasing
 			string sku = _id;
 			foreach (var pair in _storeIDs)
 				sku = pair.Value;
-			products.Add(new Product { definition = new ProductDefinition { id = _id, storeSpecificId = sku, type = _type }, metadata = BillingHost.Details(_id) });
+			products.Add(new Product { definition = new ProductDefinition { id = _id, storeSpecificId = sku }, metadata = BillingHost.Details(_id) });
 			return this;
 		}
 	}

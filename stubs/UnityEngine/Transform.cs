@@ -16,12 +16,6 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return parentTransform; }
-			set { SetParent(value, true); }
-		}
-
-		public void SetParent(Transform _parent)
-		{
-			SetParent(_parent, true);
 		}
 
 		public void SetParent(Transform _parent, bool _worldPositionStays)
@@ -63,11 +57,6 @@ namespace UnityEngine
 		public Transform GetChild(int _index)
 		{
 			return children[_index];
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentTransform != null ? parentTransform.children.IndexOf(this) : 0;
 		}
 
 		public void SetSiblingIndex(int _index)
