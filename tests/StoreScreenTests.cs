@@ -303,11 +303,16 @@ public class StoreScreenTests : StoreTest
 		Assert.Equal("1,99 €", selection.btnBuy1.varMoney.objNormal.GetComponent<Text>().text);
 		Assert.Equal("normal", State(selection.btnBuy1.varMoney));
 		Assert.Equal("normal", State(selection.btnBuy2.varCoins));
+		selection.btnBuy2.OnClick();
+		popup.OnClick("yes");
+		Host.Frame(0.02f);
+		Assert.Equal(0, IngameStore.coins);
+		Assert.Equal("tooExpensive", State(selection.btnBuy2.varCoins));
 
 		Host.internetReachability = NetworkReachability.NotReachable;
 		Host.Frame(0.02f);
 		Assert.Equal("offline", State(selection.btnBuy1.varMoney));
-		Assert.Equal("normal", State(selection.btnBuy2.varCoins));
+		Assert.Equal("tooExpensive", State(selection.btnBuy2.varCoins));
 		selection.btnBuy1.OnClickOffline();
 		Assert.Equal("The store needs an internet connection.", popup.message.text);
 		Host.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
