@@ -80,7 +80,6 @@ namespace UnityEngine
 				if (go.transform.parent == null)
 					Object.Destroy(go);
 			}
-			MonoBehaviour.coroutines.Clear();
 			Time.time = Time.deltaTime = Time.realtimeSinceStartup = fixedTime = 0;
 			Time.frameCount = 0;
 			touches.Clear();
