@@ -103,6 +103,7 @@ public class StoreScreenTests : StoreTest
 		entry.txtNotifier = Add<Text>(entry.objNotifier, "count");
 		entry.bgSelected = Obj(go, "selected");
 		entry.indicatorPurchased = Obj(go, "purchased");
+		entry.indicatorTemporary = Obj(go, "temporary");
 		entry.contentCoins = Obj(go, "coins");
 		entry.txtContentCoins = Add<Text>(entry.contentCoins, "text");
 		entry.contentDiamonds = Obj(go, "diamonds");
@@ -204,6 +205,11 @@ public class StoreScreenTests : StoreTest
 		Assert.False(Shown(IapCategoryType.overview, 2).gameObject.activeSelf);
 		Assert.Equal("3", shop.txtNotifier.text);
 		Assert.True(currencies.objNotifier.activeSelf);
+		Assert.False(shop.indicatorTemporary.activeSelf);
+		IngameStore.StartSpecialOfferTimer();
+		Host.Frame(0.02f);
+		IngameStoreUI.ShowOverview();
+		Assert.True(Shown(IapCategoryType.overview, 0).indicatorTemporary.activeSelf);
 
 		currencies.OnClick();
 		Assert.Equal(4, animator.GetInteger("mode"));
@@ -215,20 +221,21 @@ public class StoreScreenTests : StoreTest
 	{
 		IapCategory category = store.categories[1];
 		category.specialButtons = new[] { "sale" };
+		category.subCategories = category.subCategories.Reverse().ToArray();
 		category.items = category.items.Concat(new[] { "a", "b", "c" }.Select(id => Item(id, 0, IapType.standard, null, i => i.priceCoins = 1))).ToArray();
 		owned["hat"] = 1;
 		Open();
-		IngameStoreUI.ShowCategory("shop", 0, true);
+		IngameStoreUI.ShowCategory("shop", 1, true);
 		(IngameStorePage page, ScrollNavigationBar nav, int slots) = pages[IapCategoryType.standard];
 
 		Assert.Equal(2, animator.GetInteger("mode"));
 		Assert.Equal("cape", Shown(IapCategoryType.standard, 0).item.id);
 		Assert.Equal("hat", Shown(IapCategoryType.standard, 1).item.id);
 		Assert.Equal(2, Tabs().Length);
-		Assert.True(Tabs()[0].objSelected.activeSelf);
-		Assert.Equal("3", Tabs()[0].txtNotifier.text);
-		Assert.False(Tabs()[1].objSelected.activeSelf);
-		Assert.False(Tabs()[1].notifierObj.activeSelf);
+		Assert.True(Tabs()[1].objSelected.activeSelf);
+		Assert.Equal("3", Tabs()[1].txtNotifier.text);
+		Assert.False(Tabs()[0].objSelected.activeSelf);
+		Assert.False(Tabs()[0].notifierObj.activeSelf);
 		Assert.Equal(new[] { "sale" }, page.GetComponentsInChildren<IngameStoreSpecialButton>(true).Where(b => b.gameObject.activeSelf).Select(b => b.id));
 		Assert.True(page.btnOverview.activeSelf);
 
@@ -238,19 +245,21 @@ public class StoreScreenTests : StoreTest
 		page.scrollablePage.OnNextPage();
 		Assert.Same(nav.spriteActive, Dots()[1].sprite);
 		Assert.Same(nav.spriteInactive, Dots()[0].sprite);
+		Assert.True(Tabs()[1].objSelected.activeSelf);
+		Assert.Equal("1", Tabs()[1].txtNotifier.text);
 		page.scrollablePage.OnPreviousPage();
 		page.scrollablePage.OnPreviousPage();
 		Assert.Same(nav.spriteActive, Dots()[2].sprite);
 		Assert.True(Shown(IapCategoryType.standard, 0).gameObject.activeSelf);
 		Assert.False(Shown(IapCategoryType.standard, 1).gameObject.activeSelf);
 
-		IngameStoreUI.OnTab(1);
+		IngameStoreUI.OnTab(0);
 		Assert.Equal("offer", Shown(IapCategoryType.standard, 0).item.id);
 		Assert.False(Shown(IapCategoryType.standard, 1).gameObject.activeSelf);
-		Assert.True(Tabs()[1].objSelected.activeSelf);
+		Assert.True(Tabs()[0].objSelected.activeSelf);
 		IngameStoreUI.ShowCategory("shop", -1, true);
 		Assert.Equal("offer", Shown(IapCategoryType.standard, 0).item.id);
-		Assert.True(Tabs()[1].objSelected.activeSelf);
+		Assert.True(Tabs()[0].objSelected.activeSelf);
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Store;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -35,6 +36,12 @@ public class StoreTests : StoreTest
 		Assert.Equal("EUR", Find("coinpack").currency);
 		Assert.Null(Find("hat").price);
 		Assert.Equal("More games", Find("hat").title);
+		Assert.Equal(new[] { "bundle" }, purchases);
+		Assert.EndsWith(";bundle|", Saved());
+
+		Restart();
+		purchases.Clear();
+		IngameStore.RePurchaseItems();
 		Assert.Equal(new[] { "bundle" }, purchases);
 		Assert.EndsWith(";bundle|", Saved());
 	}
@@ -112,6 +119,12 @@ public class StoreTests : StoreTest
 		Assert.Equal(100, IngameStore.coins);
 		Assert.Equal(new[] { "coinpack" }, purchases);
 		Assert.EndsWith(";coinpack|", Saved());
+
+		BillingHost.PayNextPurchase();
+		IngameStore.OnBuy("coinpack", CurrencyType.money);
+		Host.Frame(0.02f);
+		Assert.Equal(200, IngameStore.coins);
+		Assert.EndsWith(";coinpack|", Saved());
 	}
 
 	[Fact]
@@ -160,6 +173,8 @@ public class StoreTests : StoreTest
 	[Fact]
 	public void SpecialOffersFollowTheHoursSinceTheFirstStart()
 	{
+		IapCategory shop = store.categories[1];
+		shop.items = shop.items.Append(Item("later", 1, IapType.standard, null, i => { i.priceCoins = 10; i.specialOfferTimes = new[] { Window(24, 48) }; })).ToArray();
 		Start();
 		IapItem offer = Find("offer");
 		Assert.False(offer.IsPurchasable());
@@ -170,6 +185,8 @@ public class StoreTests : StoreTest
 		Host.Frame(0.02f);
 		Assert.True(offer.IsPurchasable());
 		Near(TimeSpan.FromHours(2), offer.GetTimeLeft());
+		Near(TimeSpan.FromHours(2), IngameStore.GetNextSpecialOfferTime());
+		Assert.Same(offer, shop.GetNextTemporaryItem());
 
 		PlayerPrefs.SetString(IngameStore.savekeyFirstStart, DateTime.Now.AddHours(-30).ToString("yyyy-MM-dd HH:mm:ss"));
 		Restart();
@@ -181,7 +198,7 @@ public class StoreTests : StoreTest
 		PlayerPrefs.SetString(IngameStore.savekeyFirstStart, DateTime.Now.AddHours(-10).ToString("yyyy-MM-dd HH:mm:ss"));
 		Restart();
 		Assert.False(Find("offer").IsPurchasable());
-		Assert.Equal(TimeSpan.MinValue, IngameStore.GetNextSpecialOfferTime());
+		Assert.Equal(TimeSpan.MaxValue, IngameStore.GetNextSpecialOfferTime());
 	}
 
 	[Fact]
@@ -200,11 +217,13 @@ public class StoreTests : StoreTest
 		Assert.Equal(1, shop.subCategories[1].numNew);
 
 		IngameStore.MarkAsKnown(Find("hat"), true);
-		IngameStore.CountNewItems();
 		Assert.Equal(2, count);
+		Assert.Equal(1, shop.numNew);
 		IngameStore.Unlock("cape", true);
 		Assert.Equal(3, count);
 		IngameStore.MarkAsKnown("bundle", true);
+		Assert.Equal(2, count);
+		count = -1;
 		IngameStore.Unlock(Find("cape"), true);
 		Assert.Equal(2, count);
 		Assert.Equal(1, shop.subCategories[0].numNew);

@@ -251,7 +251,7 @@ namespace Store
 				if(_products[i].state == IapState.purchased)
 				{
 					OnPurchase.Invoke(item.id, string.Empty, string.Empty, 0);
-					purchasedProducts.Add(_products[i].id);
+					AddPurchasedProductID(_products[i].id);
 				}
 
 				item.priceValue	= _products[i].priceValue;
@@ -296,13 +296,13 @@ namespace Store
 				if(item.contents.diamonds > 0)
 					AddDiamonds(item.contents.diamonds, true);
 				OnPurchase.Invoke(item.id, item.sku.GetID(), item.currency, (float)item.priceValue);
-				purchasedProducts.Add(item.id);
+				AddPurchasedProductID(item.id);
 				if(item.contents.ids != null && item.contents.ids.Length > 0)
 				{
 					for(int i=0;i<item.contents.ids.Length;i++)
 					{
 						OnPurchase.Invoke(item.contents.ids[i], string.Empty, string.Empty, 0);
-						purchasedProducts.Add(item.contents.ids[i]);
+						AddPurchasedProductID(item.contents.ids[i]);
 					}
 				}
 			}
@@ -598,7 +598,7 @@ namespace Store
 			for(int i=0;i<instance.temporaryOfferedItems.Count;i++)
 			{
 				TimeSpan	timeNext	= instance.temporaryOfferedItems[i].GetTimeLeft();
-				if(timeNext < timeSpan)
+				if(timeNext > TimeSpan.MinValue && timeNext < timeSpan)
 				{
 					timeSpan	= timeNext;
 				}
@@ -677,6 +677,8 @@ namespace Store
 				if(!instance.knownIDs.Contains(_item.id))
 					instance.knownIDs.Add(_item.id);
 			}
+			if(_count)
+				CountNewItems();
 		}
 		public static void MarkAsKnown(string _id, bool _count)
 		{
@@ -694,6 +696,9 @@ namespace Store
 			{
 				Debug.LogError("IngameStore.MarkAsKnown: unknown id " + _id);
 			}
+
+			if(_count)
+				CountNewItems();
 		}
 
 		public static void CountNewItems()

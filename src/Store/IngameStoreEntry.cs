@@ -177,9 +177,7 @@ namespace Store
 
 			nextTemporaryItem = category.GetNextTemporaryItem();
 
-			// Reuses the temporary flag from the last SetItem on this entry; SetCategory does not
-			// recompute it.
-			SetActive( indicatorTemporary, temporary && purchasable );
+			SetActive( indicatorTemporary, nextTemporaryItem != null && purchasable );
 			SetActive( indicatorNew, _cat.numNew > 0 && purchasable );
 			SetActive( indicatorLocked, ! purchasable );
 			

@@ -27,6 +27,7 @@ namespace Store
 		protected List<IngameStoreTab>		tabs;
 		protected IapCategory				lastCategory;
 		protected int						lastSubCategory;
+		protected int						lastSubIndex;
 
 		protected bool						initialized;
 		
@@ -88,6 +89,7 @@ namespace Store
 			lastCategory = _cat;
 			// An out-of-range sub index falls back to id 0 instead of throwing.
 			lastSubCategory = _sub < _cat.subCategories.Length ? _cat.subCategories[ _sub ].id : 0;
+			lastSubIndex = _sub;
 
 			if( title != null && ! string.IsNullOrEmpty( _cat.locaIdTitle ) )
 			{
@@ -278,7 +280,7 @@ namespace Store
 		{
 			if( lastCategory != null && lastSubCategory >= 0 )
 			{
-				SetTabs( lastCategory, lastSubCategory );	
+				SetTabs( lastCategory, lastSubIndex );	
 			}
 
 			IngameStore.CountNewItems();

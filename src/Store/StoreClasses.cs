@@ -82,14 +82,14 @@ namespace Store
             {
                 return null;
             }
-            // Picks the offer with the least time left. With equal times, the first one found is
+            // Picks the running offer with the least time left. With equal times, the first one found is
             // kept.
             System.TimeSpan minimum = System.TimeSpan.MaxValue;
             IapItem result = null;
             for (int i = 0; i < temporaryOfferedItems.Count; i++)
             {
                 System.TimeSpan curTime = temporaryOfferedItems[i].GetTimeLeft();
-                if (curTime < minimum)
+                if (curTime > System.TimeSpan.MinValue && curTime < minimum)
                 {
                     minimum = curTime;
                     result = temporaryOfferedItems[i];
