@@ -83,16 +83,16 @@ public class CamControl : MonoBehaviour
 		if(instance.lastClickable != null && instance.lastClickable.target != null && instance.lastClickable.target.camTargetLeave != null)
 		{
 			instance.lastClickable.target.OnLeave(null);
-			SetMode(CamMode.free, new MovePosition(instance.lastClickable.target.camTargetLeave), instance.lastClickable.target.camTargetLeave.timeFadeTo);
+			SetMode(CamMode.free, new MovePosition(instance.lastClickable.target.camTargetLeave), _instant ? 0 : instance.lastClickable.target.camTargetLeave.timeFadeTo);
 			instance.lastClickable = null;
 		}
 		else if(instance.lastFreePosition != null)
 		{
-			SetMode(CamMode.free, instance.lastFreePosition);
+			SetMode(CamMode.free, instance.lastFreePosition, _instant ? 0 : transitionStandardTime);
 		}
 		else
 		{
-			SetMode(CamMode.free, CameraTargetType.start);
+			SetMode(CamMode.free, CameraTargetType.start, _instant ? 0 : transitionStandardTime);
 		}
 	}
 

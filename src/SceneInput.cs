@@ -144,6 +144,7 @@ public class SceneInput : MonoBehaviour
 		pointerMoved = true;
         GameObject obj = Raycast(((PointerEventData)_data).position.x, ((PointerEventData)_data).position.y);
         IClickable com = (obj != null ? obj.GetComponent<IClickable>() : null);
+        draggedClickable = com;
         onDragBegin((PointerEventData)_data, com);
 	}
     public void OnDragEnd(BaseEventData _data)
@@ -179,6 +180,7 @@ public class SceneInput : MonoBehaviour
         // Drag end:
         GameObject obj = Raycast(((PointerEventData)_data).position.x, ((PointerEventData)_data).position.y);
         onDragEnd((PointerEventData)_data, obj, draggedClickable);
+        draggedClickable = null;
 	}
     public void OnDrag(BaseEventData _data)
 	{

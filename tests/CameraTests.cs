@@ -127,6 +127,13 @@ public class CameraTests : SceneTest
 		Run(0.55f, 0.025f);
 		Near(new Vector3(0, 5, 0), rig.transform.position);
 		Assert.Equal(CamMode.free, CamControl.mode);
+
+		CamControl.OnClickable(cube.GetComponent<IClickable>());
+		Run(1.05f, 0.025f);
+		Near(new Vector3(0, 1, 7), rig.transform.position);
+		CamControl.SetFreeMode(true);
+		Assert.True(CamControl.IsAtTarget());
+		Near(new Vector3(0, 5, 0), rig.transform.position);
 	}
 
 	static void Pinch()
@@ -175,6 +182,12 @@ public class CameraTests : SceneTest
 	[Fact]
 	public void GesturesBecomeSwipesAndLongPresses()
 	{
+		GameObject box = Child(root, "box", typeof(BoxCollider), typeof(IClickable));
+		box.layer = ClickableManager.layerClickable;
+		box.transform.position = new Vector3(5, 0, 10);
+		box.GetComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+		var clickable = box.GetComponent<IClickable>();
+		clickable.dragable = true;
 		Activate();
 		var swipes = new List<Direction>();
 		SceneInput.onSwipe += d => swipes.Add(d);
@@ -193,6 +206,20 @@ public class CameraTests : SceneTest
 		Stroke(960, 200, 960, 800, 1.5f);
 		Stroke(400, 200, 1400, 900, 0.2f);
 		Assert.Equal(new[] { Direction.up, Direction.down, Direction.right, Direction.left }, swipes);
+
+		IClickable dragged = null, dropped = null;
+		SceneInput.onDrag += (data, c) => dragged = c;
+		SceneInput.onDragEnd += (data, obj, c) => dropped = c;
+		input.OnDragBegin(Pointer(1702, 540));
+		input.OnDrag(new PointerEventData { delta = new Vector2(0, 460) });
+		Run(0.2f);
+		input.OnDragEnd(Pointer(1702, 1000));
+		Assert.Same(clickable, dragged);
+		Assert.Same(clickable, dropped);
+		Assert.Equal(4, swipes.Count);
+		box.transform.position = new Vector3(0, 0, -10);
+		Stroke(1702, 540, 1702, 1000, 0.2f);
+		Assert.Equal(Direction.up, swipes[4]);
 
 		int longPresses = 0;
 		SceneInput.onDownLong += (data, obj) => longPresses++;
