@@ -31,12 +31,13 @@ public class ImportPopup : MonoBehaviour
 	
 	public void OnButton(bool _acceppted)
 	{
-		// Accepting destroys the popup at once, so OnHideComplete never runs and the callback gets
-		// only true.
+		// Accepting destroys the popup at once, so OnHideComplete never runs: show is cleared here
+		// and the callback gets only true.
 		if (_acceppted) {
 			if (callback != null) {
 				callback(true);
 			}
+			show = false;
 			Destroy (gameObject);
 		} else {
 			Animator anim = GetComponent<Animator> ();

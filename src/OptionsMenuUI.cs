@@ -69,13 +69,13 @@ public class OptionsMenuUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Activating the button sets it visible at once; the slide reuses whatever counter value is
-    /// left.
+    /// Only shows the button for the start state; Update slides it in, or out and then hides it.
     /// </summary>
     public void SetState(OptionsMenu.State _state)
     {
         state = _state;
-        objStartButton.SetActive(state == OptionsMenu.State.start);
+        if (state == OptionsMenu.State.start)
+            objStartButton.SetActive(true);
         objVersion.SetActive(state == OptionsMenu.State.start);
     }
 }

@@ -28,7 +28,7 @@ public class Snowglobe : MonoBehaviour
         var em = pSystem.emission;
         em.enabled = false;
          
-        acc = Input.acceleration;
+        accOld = Input.acceleration;
         emissionRate = (float)0;
         // The burst runs at full rate for startEmissionDuration, then fades over
         // startEmissionFade; defaults give 5 s full and 10 s fade.

@@ -44,9 +44,16 @@ public class AdsAndMenuTests : SceneTest
 		Assert.Equal(2, clicks);
 
 		OptionsMenu.SetState(OptionsMenu.State.full);
-		Run(0.5f);
-		Assert.False(button.activeSelf);
 		Assert.False(menu.ui.objVersion.activeSelf);
+		Run(0.25f, 0.025f);
+		Assert.True(button.activeSelf);
+		Assert.Equal(200, button.transform.position.y, 2);
+		Run(0.3f);
+		Assert.False(button.activeSelf);
+
+		OptionsMenu.SetState(OptionsMenu.State.start);
+		Host.Frame(0.025f);
+		Assert.Equal(110, button.transform.position.y, 2);
 	}
 
 	IronSourceWrapper Ads(List<string> _events)

@@ -67,6 +67,7 @@ public class ComponentTests : SceneTest
 		Assert.True(first.GetComponent<Animator>().GetBool("show"));
 		first.GetComponent<ImportPopup>().OnButton(true);
 		Assert.True(answer);
+		Assert.False(ImportPopup.IsVisible());
 		Assert.True(first == null);
 
 		GameObject second = Child(root, "import", typeof(Animator), typeof(ImportPopup));
@@ -128,6 +129,18 @@ public class ComponentTests : SceneTest
 			Host.Frame(0.02f);
 		}
 		Assert.True(emission.enabled && emission.rateOverTime.constant > 0);
+
+		Host.acceleration = new Vector3(0, -1, 0);
+		GameObject still = Child(null, "still", typeof(ParticleSystem), typeof(Snowglobe));
+		var stillGlobe = still.GetComponent<Snowglobe>();
+		stillGlobe.maxEmissionRate = 100;
+		stillGlobe.minShakeDiff = 2;
+		stillGlobe.maxShakeDiff = 10;
+		stillGlobe.startEmissionDuration = 0;
+		stillGlobe.startEmissionFade = 0;
+		still.SetActive(true);
+		Host.Frame(0.02f);
+		Assert.False(still.GetComponent<ParticleSystem>().emission.enabled);
 	}
 
 	[Fact]
