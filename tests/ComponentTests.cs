@@ -93,16 +93,23 @@ public class ComponentTests : SceneTest
 		Assert.True(again == null);
 	}
 
+	static GameObject Globe(string _name, float _minShake, float _maxShake, float _burst, float _fade)
+	{
+		GameObject go = Child(null, _name, typeof(ParticleSystem), typeof(Snowglobe));
+		var globe = go.GetComponent<Snowglobe>();
+		globe.maxEmissionRate = 100;
+		globe.minShakeDiff = _minShake;
+		globe.maxShakeDiff = _maxShake;
+		globe.startEmissionDuration = _burst;
+		globe.startEmissionFade = _fade;
+		go.SetActive(true);
+		return go;
+	}
+
 	[Fact]
 	public void SnowglobeEmitsFromTheStartBurstAndShaking()
 	{
-		GameObject go = Child(null, "globe", typeof(ParticleSystem), typeof(Snowglobe));
-		var globe = go.GetComponent<Snowglobe>();
-		globe.maxEmissionRate = 100;
-		globe.maxShakeDiff = 100;
-		globe.startEmissionDuration = 1;
-		globe.startEmissionFade = 2;
-		go.SetActive(true);
+		GameObject go = Globe("globe", 0.6f, 100, 1, 2);
 		var emission = go.GetComponent<ParticleSystem>().emission;
 		Assert.False(emission.enabled);
 
@@ -131,14 +138,7 @@ public class ComponentTests : SceneTest
 		Assert.True(emission.enabled && emission.rateOverTime.constant > 0);
 
 		Host.acceleration = new Vector3(0, -1, 0);
-		GameObject still = Child(null, "still", typeof(ParticleSystem), typeof(Snowglobe));
-		var stillGlobe = still.GetComponent<Snowglobe>();
-		stillGlobe.maxEmissionRate = 100;
-		stillGlobe.minShakeDiff = 2;
-		stillGlobe.maxShakeDiff = 10;
-		stillGlobe.startEmissionDuration = 0;
-		stillGlobe.startEmissionFade = 0;
-		still.SetActive(true);
+		GameObject still = Globe("still", 2, 10, 0, 0);
 		Host.Frame(0.02f);
 		Assert.False(still.GetComponent<ParticleSystem>().emission.enabled);
 	}
