@@ -194,6 +194,7 @@ public class CameraTests : SceneTest
 		void Stroke(float _x0, float _y0, float _x1, float _y1, float _seconds)
 		{
 			input.OnDragBegin(Pointer(_x0, _y0));
+			input.OnDrag(new PointerEventData { delta = new Vector2(_x1 - _x0, _y1 - _y0) });
 			Run(_seconds);
 			input.OnDragEnd(Pointer(_x1, _y1));
 		}
@@ -210,10 +211,7 @@ public class CameraTests : SceneTest
 		IClickable dragged = null, dropped = null;
 		SceneInput.onDrag += (data, c) => dragged = c;
 		SceneInput.onDragEnd += (data, obj, c) => dropped = c;
-		input.OnDragBegin(Pointer(1702, 540));
-		input.OnDrag(new PointerEventData { delta = new Vector2(0, 460) });
-		Run(0.2f);
-		input.OnDragEnd(Pointer(1702, 1000));
+		Stroke(1702, 540, 1702, 1000, 0.2f);
 		Assert.Same(clickable, dragged);
 		Assert.Same(clickable, dropped);
 		Assert.Equal(4, swipes.Count);
