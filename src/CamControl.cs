@@ -62,8 +62,7 @@ public class CamControl : MonoBehaviour
 		SetMode(CamMode.fix, CameraTargetType.menu, 0);
 	}
     /// <summary>
-    /// Subscriptions are made in Start and are never removed, so a destroyed CamControl would still
-    /// receive input events.
+    /// Subscriptions are made in Start and removed in OnDestroy.
     /// </summary>
     protected void Start()
     {
@@ -72,6 +71,15 @@ public class CamControl : MonoBehaviour
 		SceneInput.onSwipe += OnSwipe;
 		SceneInput.onDrag += OnDrag;
 		SceneInput.onDragEnd += OnDragEnd;
+	}
+
+	protected void OnDestroy()
+	{
+		SceneInput.onZoom -= OnZoom;
+		SceneInput.onTap -= OnTap;
+		SceneInput.onSwipe -= OnSwipe;
+		SceneInput.onDrag -= OnDrag;
+		SceneInput.onDragEnd -= OnDragEnd;
 	}
 
 	/// <summary>

@@ -95,6 +95,8 @@ public class CameraTests : SceneTest
 		Assert.False(CamControl.SetMode(CamMode.fix, CameraTargetType.start));
 		Run(0.2f);
 		Near(new Vector3(0, 20, 0), rig.transform.position);
+		Object.Destroy(control);
+		Assert.All(new System.Delegate[] { SceneInput.onZoom, SceneInput.onTap, SceneInput.onSwipe, SceneInput.onDrag, SceneInput.onDragEnd }, d => Assert.Single(d.GetInvocationList()));
 	}
 
 	[Fact]
