@@ -24,6 +24,7 @@ public class Notifier : MonoBehaviour {
                 }
             }
         } else {
+            current = -1;
             gameObject.SetActive(false);
         }
     }

@@ -79,7 +79,10 @@ public class OptionsMenu : MonoBehaviour
             return;
         }
         Debug.LogWarning("Config: SetState - " + _state.ToString());
-        instance.ui.SetState(_state);
+        if (instance.ui != null)
+        {
+            instance.ui.SetState(_state);
+        }
     }
 
     public static void ShowPolicy()

@@ -68,7 +68,7 @@ public class Snowglobe : MonoBehaviour
         var em = pSystem.emission;
         if (shakeDiff >= minShakeDiff) {
             // Increment emission rate
-            emissionRate = Mathf.Clamp(emissionRate + ((maxEmissionRate - minEmissionRate) * ((shakeDiff - minShakeDiff) / (maxShakeDiff - minShakeDiff)) * Time.fixedDeltaTime), minEmissionRate, maxEmissionRate);
+            emissionRate = Mathf.Clamp(emissionRate + ((maxEmissionRate - minEmissionRate) * (maxShakeDiff > minShakeDiff ? (shakeDiff - minShakeDiff) / (maxShakeDiff - minShakeDiff) : 1) * Time.fixedDeltaTime), minEmissionRate, maxEmissionRate);
             em.rateOverTime = emissionRate;
         } else {
             // Reset emission rate linear to zero, used if single high peak in acceleration

@@ -74,7 +74,7 @@ public class AdsAndMenuTests : SceneTest
 	public void AdsPlayVideosAndInterstitials()
 	{
 		var events = new List<string>();
-		Ads(events);
+		IronSourceWrapper ads = Ads(events);
 		Assert.Equal("key-google", IronSource.Agent.appKey);
 
 		Assert.False(IronSourceWrapper.ShowVideo());
@@ -101,6 +101,16 @@ public class AdsAndMenuTests : SceneTest
 
 		Host.Pause(true);
 		Assert.True(IronSource.Agent.paused);
+
+		Object.Destroy(ads.gameObject);
+		GameObject again = Root();
+		Child(again, "ads", typeof(IronSourceWrapper));
+		again.SetActive(true);
+		Host.Frame(0.02f);
+		events.Clear();
+		IronSource.Agent.showError = null;
+		IronSourceWrapper.ShowVideo();
+		Assert.Equal(new[] { "start False", "reward True True", "stop" }, events);
 	}
 
 	[Fact]

@@ -141,6 +141,11 @@ public class ComponentTests : SceneTest
 		GameObject still = Globe("still", 2, 10, 0, 0);
 		Host.Frame(0.02f);
 		Assert.False(still.GetComponent<ParticleSystem>().emission.enabled);
+
+		GameObject even = Globe("even", 0.6f, 0.6f, 0, 0);
+		Host.keys.Add(KeyCode.Space);
+		Run(0.2f);
+		Assert.True(even.GetComponent<ParticleSystem>().emission.enabled);
 	}
 
 	[Fact]
