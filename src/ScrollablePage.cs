@@ -109,7 +109,7 @@ public class ScrollablePage : MonoBehaviour {
         if (autoScroll && initialized) {
             // On reaching the target the content snaps back to the centre and the data shifts by
             // one page, which makes the scrolling look endless.
-            if (scrollTarget > scrollRect.normalizedPosition.x) {
+            if (scrollTarget > 0.5f) {
                 float x = scrollRect.normalizedPosition.x + scrollSpeed * Time.deltaTime;
                 if (x > scrollTarget) {
                     x = 0.5f;

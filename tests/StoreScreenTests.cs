@@ -252,6 +252,12 @@ public class StoreScreenTests : StoreTest
 		Assert.Same(nav.spriteActive, Dots()[2].sprite);
 		Assert.True(Shown(IapCategoryType.standard, 0).gameObject.activeSelf);
 		Assert.False(Shown(IapCategoryType.standard, 1).gameObject.activeSelf);
+		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>();
+		page.scrollablePage.OnDragEnd(null);
+		scroll.normalizedPosition = new Vector2(1, 0);
+		page.scrollablePage.OnScrollChanged(scroll.normalizedPosition);
+		Host.Frame(0.02f);
+		Assert.Same(nav.spriteActive, Dots()[0].sprite);
 
 		IngameStoreUI.OnTab(0);
 		Assert.Equal("offer", Shown(IapCategoryType.standard, 0).item.id);

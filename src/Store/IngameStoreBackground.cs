@@ -29,7 +29,7 @@ namespace Store
 			}
 			else
 			{
-				if(counter > 0)
+				if(counter > 0 || GetComponent<Image>().enabled)
 				{
 					counter	= Mathf.Clamp01(counter - (speed * Time.deltaTime));
 					GetComponent<Image>().color	= new Color(1, 1, 1, counter * alpha);
@@ -50,7 +50,7 @@ namespace Store
 				enabled	= true;
 				show	= true;
 			}
-			else if(!_show && counter > 0.0f)
+			else if(!_show && (counter > 0.0f || show))
 			{
 				enabled	= true;
 				show	= false;
