@@ -176,6 +176,38 @@ public class CrossPromoTests : SceneTest
 	}
 
 	[Fact]
+	public void InitCopesWithoutSaveFileOrPanelAndWithOddVersions()
+	{
+		int newBanners = -1;
+		CrossPromo.CrossPromo.onNewBannerCountChanged = n => newBanners = n;
+		PromoOptions unsaved = Settings("en");
+		unsaved.pathSaveFile = null;
+		List("en", "1|en\n");
+		Assert.True(CrossPromo.CrossPromo.Init(unsaved));
+		Run(0.2f);
+		Assert.Equal(0, newBanners);
+
+		List("en", "x|en\nhttps://one.example|HOST/one.png?1");
+		CrossPromo.CrossPromo.Init(Settings("en"));
+		Run(0.2f);
+		Assert.Empty(Banners());
+		List("en", "3000000000|en\nhttps://one.example|HOST/one.png?1");
+		CrossPromo.CrossPromo.Init(Settings("en"));
+		Run(0.5f);
+		Assert.Equal(new[] { "one.jpg" }, Banners());
+
+		Child(root, "bare", typeof(CrossPromo.CrossPromo));
+		List("en", "3000000001|en\nhttps://two.example|HOST/two.png?1");
+		CrossPromo.CrossPromo.Init(Settings("en"));
+		Run(0.5f);
+		Assert.Equal(new[] { "two.jpg" }, CrossPromo.CrossPromo.banners.Select(b => b.name));
+		Assert.True(File.Exists(Path.Combine(folder, "1_two.jpg")));
+		List("en", "3000000002|en\nhttps://two.example|HOST/two.png?1");
+		CrossPromo.CrossPromo.Init(Settings("en"));
+		Run(0.2f);
+	}
+
+	[Fact]
 	public void PlayerKeepsTheFirstLanguageThatAnswers()
 	{
 		List("de-de", "1|de-de\nhttps://one.example|HOST/one.png?1");

@@ -9,7 +9,8 @@ namespace CrossPromo
     public partial class CrossPromo : MonoBehaviour
     {
         /// <summary>
-        /// Optional; every call into ui below dereferences it without a check except in Init.
+        /// Optional: the list is read and the banners are downloaded without it; Show, OnBackButton,
+        /// LoadSingleBanner and GetBannerData need it.
         /// </summary>
         public CrossPromoUI ui;
 
@@ -70,7 +71,7 @@ namespace CrossPromo
             languageRequested = options.language.ToLower();
             // Keeps everything up to and including the last slash, e.g. "/data/crosspromo.sav"
             // gives "/data/"; banner files are saved next to the save file.
-            savePathRaw = options.pathSaveFile.Substring(0, options.pathSaveFile.LastIndexOf('/') + 1);
+            savePathRaw = string.IsNullOrEmpty(options.pathSaveFile) ? string.Empty : options.pathSaveFile.Substring(0, options.pathSaveFile.LastIndexOf('/') + 1);
  
             if (instance.ui != null) {
                 instance.ui.Init(options);
@@ -157,7 +158,9 @@ namespace CrossPromo
                         // always PNG.
                         var bytes = www.texture.EncodeToPNG();
                         File.WriteAllBytes(filename, bytes);
-                        ui.AddBanner(banners[i].name, banners[i].link, filename, banners[i].index);
+                        if (ui != null) {
+                            ui.AddBanner(banners[i].name, banners[i].link, filename, banners[i].index);
+                        }
                         break;
                     }
                 }
@@ -202,10 +205,10 @@ namespace CrossPromo
             }
  
             string[] firstLine = strings[0].Split('|');
-            // Convert.ToInt32 throws on a non-numeric first field; the version must be strictly
-            // greater than the current one to apply.
-            long version = Convert.ToInt32(firstLine[0]);
-            if (version <= dataVersion) {
+            // A first field that is no number is rejected; the version must be strictly greater
+            // than the current one to apply.
+            long version;
+            if (!long.TryParse(firstLine[0], out version) || version <= dataVersion) {
                 return false;
             }
  
@@ -288,8 +291,10 @@ namespace CrossPromo
                     if (banners[i].version >= _version) {
                         banners[i].index = _index;
                         banners[i].link = _link;
-                        instance.ui.SetIndex(_name, _index, _link);
-                        banners[i].isNew = !File.Exists(GetBannerSavePath(_name, _version));
+                        if (instance.ui != null) {
+                            instance.ui.SetIndex(_name, _index, _link);
+                        }
+                        banners[i].isNew = !File.Exists(GetBannerSavePath(_name, banners[i].version));
                         return;
                     } else {
                         RemoveAndDeleteBanner(_name, banners[i].version);
@@ -307,14 +312,18 @@ namespace CrossPromo
             // The last argument is passed as !isLocal, which marks server banners as new unless
             // they replaced an older version.
             banners.Add(new BannerInfo(_name, _version, _link, _originalUrl, _index, !isLocal));
-            instance.ui.AddBanner(_name, _link, GetBannerSavePath(_name, _version), _index);
+            if (instance.ui != null) {
+                instance.ui.AddBanner(_name, _link, GetBannerSavePath(_name, _version), _index);
+            }
         }
  
         static void RemoveAndDeleteBanner(string _name, long _version)
         {
             for (int i = 0; i < banners.Count; ++i) {
                 if (string.Equals(banners[i].name, _name)) {
-                    instance.ui.RemoveBanner(_name);
+                    if (instance.ui != null) {
+                        instance.ui.RemoveBanner(_name);
+                    }
                     var filename = GetBannerSavePath(_name, _version);
                     if (File.Exists(filename)) {
                         File.Delete(filename);
@@ -330,6 +339,9 @@ namespace CrossPromo
         /// </summary>
         static void Save()
         {
+            if (string.IsNullOrEmpty(options.pathSaveFile)) {
+                return;
+            }
             File.Delete(options.pathSaveFile);
             using (var sw = new StreamWriter(options.pathSaveFile, false, System.Text.Encoding.Unicode))
             {

@@ -169,7 +169,7 @@ namespace CrossPromo
 
         /// <summary>
         /// The Texture2D is created empty first; LoadTexture replaces it only when the file reads
-        /// without error.
+        /// without error, and the replaced one is destroyed.
         /// </summary>
         public void LoadBanner()
         {
@@ -177,9 +177,14 @@ namespace CrossPromo
                 if (banners[i].loaded) {
                     continue;
                 }
-                Texture2D texture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                Texture2D placeholder = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                Texture2D texture = placeholder;
                 LoadTexture(ref texture, banners[i].path);
+                if (texture != placeholder) {
+                    Destroy(placeholder);
+                }
                 banners[i].banner.imgBanner.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                banners[i].loaded = true;
             }
         }
 
