@@ -33,13 +33,18 @@ public class LocaTests : SceneTest
 
 		Assert.False(loca.Load(WriteTable("<table id=\"en\"><menu><START>Go</START></menu></table>")));
 		Assert.Equal(0, loca.NumEntries);
+
+		Assert.True(loca.Load(WriteTable("<language id=\"de\"><!-- menu --><menu><!-- start --><START>Los</START></menu></language>")));
+		Assert.Equal(new[] { "menu.START" }, loca.GetKeys());
+		Assert.Contains("<START>Los</START>", ILocaManager.GetEditor().SaveToText());
 	}
 
 	[Fact]
 	public void EditSaveAndLoadBack()
 	{
-		ILocaManager loca = ILocaManager.Instance();
+		typeof(ILocaManager).GetField("s_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		ILocaEdit edit = ILocaManager.GetEditor();
+		ILocaManager loca = ILocaManager.Instance();
 		edit.InitNewLocaTable("fr");
 		Assert.True(edit.Set("menu.START", "Go"));
 		Assert.True(edit.Set("menu.START", "Allez"));

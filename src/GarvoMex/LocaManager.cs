@@ -25,7 +25,7 @@ namespace GarvoMex
 
         public static ILocaEdit GetEditor()
         {
-            return s_instance;
+            return (ILocaEdit)Instance();
         }
 
         /// <summary> 
@@ -96,6 +96,8 @@ namespace GarvoMex
 
             foreach (XmlNode entryNode in xmlNode)
             {
+                if (entryNode.NodeType != XmlNodeType.Element)
+                    continue;
                 entries.Add(entryNode.Name, entryNode.InnerText);
             }
         }
@@ -261,6 +263,10 @@ namespace GarvoMex
 
 			foreach (XmlNode groupNode in rootNode.ChildNodes)
 			{
+				// Comments and other non-element nodes are no groups.
+				if (groupNode.NodeType != XmlNodeType.Element)
+					continue;
+
 				// The "characterset" child holds the cached character list and is not a group.
 				if (groupNode.Name.CompareTo("characterset") == 0)
 				{
