@@ -29,7 +29,7 @@ public class Snowglobe : MonoBehaviour
         em.enabled = false;
          
         accOld = Input.acceleration;
-        emissionRate = (float)0;
+        emissionRate = 0.0f;
         // The burst runs at full rate for startEmissionDuration, then fades over
         // startEmissionFade; defaults give 5 s full and 10 s fade.
         startEmissionCounter = startEmissionDuration + startEmissionFade;

@@ -481,7 +481,7 @@ namespace Store
 
 			if(_type == CurrencyType.diamonds && _item.priceDiamonds > 0 && diamonds >= _item.priceDiamonds)
 			{
-				OnPurchase.Invoke(_item.id, _item.sku.GetID(), "diamonds", (float)_item.priceDiamonds);
+				OnPurchase.Invoke(_item.id, _item.sku.GetID(), "diamonds", _item.priceDiamonds);
 				AddDiamonds(-_item.priceDiamonds, true);
 				AddCoins(_item.contents.coins, true);
 				AddDiamonds(_item.contents.diamonds, true);
@@ -489,7 +489,7 @@ namespace Store
 			}
 			else if(_type == CurrencyType.coins && _item.priceCoins > 0 && coins >= _item.priceCoins)
 			{
-				OnPurchase.Invoke(_item.id, _item.sku.GetID(), "coins", (float)_item.priceCoins);
+				OnPurchase.Invoke(_item.id, _item.sku.GetID(), "coins", _item.priceCoins);
 				AddCoins(-_item.priceCoins, true);
 				AddCoins(_item.contents.coins, true);
 				AddDiamonds(_item.contents.diamonds, true);

@@ -117,11 +117,11 @@ namespace Store
 
             if( item.isPurchasableForCoins )
             {
-                btnBuy2.SetData( item.id, CurrencyType.coins, item.priceCoins.ToString(), (decimal)item.priceCoins, item.locked, maxPurchased, OnBuy );
+                btnBuy2.SetData( item.id, CurrencyType.coins, item.priceCoins.ToString(), item.priceCoins, item.locked, maxPurchased, OnBuy );
             }
             else if( item.isPurchasableForDiamonds )
             {
-                btnBuy2.SetData( item.id, CurrencyType.diamonds, item.priceDiamonds.ToString(), (decimal)item.priceDiamonds, item.locked, maxPurchased, OnBuy );
+                btnBuy2.SetData( item.id, CurrencyType.diamonds, item.priceDiamonds.ToString(), item.priceDiamonds, item.locked, maxPurchased, OnBuy );
             }
 
 			indicatorPurchased.SetActive( maxPurchased );
