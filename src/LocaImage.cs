@@ -25,10 +25,10 @@ public class LocaImage : MonoBehaviour {
 			return;
 		}
 
-		string path2 = path + LocaManager.activeLocale.ToLower();
-		Sprite sprite = Resources.Load<Sprite>(path2);
+		string resourcePath = path + LocaManager.activeLocale.ToLower();
+		Sprite sprite = Resources.Load<Sprite>(resourcePath);
 		if (sprite == null) {
-			Debug.LogError("LocaImage.Init - resource not found: " + path2);
+			Debug.LogError("LocaImage.Init - resource not found: " + resourcePath);
             return;
         }
 

@@ -108,10 +108,9 @@ public class SceneInput : MonoBehaviour
 			return;
 		pointerMoved = true;
 		Vector2 diff = ((PointerEventData)_data).position - ((PointerEventData)_data).pressPosition;
-		// This is a plain distance, not a squared one, despite the name.
-		float sqrMagnitude = diff.magnitude * screenDiagonalInv;
+		float distance = diff.magnitude * screenDiagonalInv;
 
-		if(sqrMagnitude > maxTapDistance)
+		if(distance > maxTapDistance)
 			return;
 
         GameObject obj = Raycast(((PointerEventData)_data).position.x, ((PointerEventData)_data).position.y);

@@ -238,11 +238,11 @@ namespace CrossPromo
                     AddBanner(lineData[2], lineData.Length >= 4 ? Convert.ToInt64(lineData[3]) : 0, lineData[0].Trim(), lineData[1], i, true);
                 } else {
                     string name = string.Empty;
-                    long version_ = 0;
+                    long bannerVersion = 0;
                     // Two-field server lines take the name and version from the URL, e.g.
                     // ".../game.png?12" gives name "game.jpg" and version 12.
-                    if (GetBannerDataFromPath(lineData[1], ref name, ref version_)) {
-                        AddBanner(name, version_, lineData[0].Trim(), lineData[1], i, false);
+                    if (GetBannerDataFromPath(lineData[1], ref name, ref bannerVersion)) {
+                        AddBanner(name, bannerVersion, lineData[0].Trim(), lineData[1], i, false);
                     }
                 }
             }

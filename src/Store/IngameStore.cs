@@ -372,39 +372,39 @@ namespace Store
 				else
 				{
 
-					string[]	tmp	= savegame.Split(';');
-					if(tmp == null || tmp.Length < 5)
+					string[]	sections	= savegame.Split(';');
+					if(sections == null || sections.Length < 5)
 					{
-						Debug.Log("IngameStore.Load: data only has " + tmp.Length + " sections!");
+						Debug.Log("IngameStore.Load: data only has " + sections.Length + " sections!");
 					}
 					else
 					{
-						int	version	= int.Parse(tmp[0]);
+						int	version	= int.Parse(sections[0]);
 						if(version < 1)
 						{
 							Debug.Log("IngameStore.Load: version is " + version);
 						}
 						else
 						{
-							coins	= int.Parse(tmp[1]);
-							diamonds	= int.Parse(tmp[2]);
+							coins	= int.Parse(sections[1]);
+							diamonds	= int.Parse(sections[2]);
 
 							knownIDs	= new List<string>();
-							string[]	ids	= tmp[3].Split('|');
+							string[]	ids	= sections[3].Split('|');
 							for(int i=0;i<ids.Length;i++)
 							{
 								MarkAsKnown(ids[i], false);
 							}
 
 							unlockedIDs	= new List<string>();
-							ids	= tmp[4].Split('|');
+							ids	= sections[4].Split('|');
 							for(int i=0;i<ids.Length;i++)
 							{
 								Unlock(ids[i], false);
 							}
-							if(tmp.Length > 5)
+							if(sections.Length > 5)
 							{
-								ids	= tmp[5].Split('|');
+								ids	= sections[5].Split('|');
 								for(int i=0;i<ids.Length;i++)
 								{
 									AddPurchasedProductID(ids[i]);
@@ -703,12 +703,12 @@ namespace Store
 
 		public static void CountNewItems()
 		{
-			int	changed	= 0;
+			int	numNew	= 0;
 			for(int i=0;i<instance.categories.Length;i++)
 			{
-				changed	+= instance.categories[i].CountNewItems();
+				numNew	+= instance.categories[i].CountNewItems();
 			}
-			OnNewItemsChanged.Invoke(changed);
+			OnNewItemsChanged.Invoke(numNew);
 		}
 
 		public static void Unlock(IapItem _item, bool _count)

@@ -84,24 +84,24 @@ namespace Store
 
 			if( txtCount != null )
 			{
-				string count;
+				string countText;
 
 				if( max > 1 )
 				{
 					// With max 5 and count 2, a text like "%COUNT%/%MAX%" becomes "2/5"; %COUNT%
 					// is filled below for every branch.
-					count = IngameStore.LocaCallback( "STORE_COUNT_LIMITED" ).Replace( "%MAX%", max.ToString() );
+					countText = IngameStore.LocaCallback( "STORE_COUNT_LIMITED" ).Replace( "%MAX%", max.ToString() );
 				}
 				else if ( max < 0 )
 				{
-					count = IngameStore.LocaCallback( "STORE_COUNT_COSUMABLE" );
+					countText = IngameStore.LocaCallback( "STORE_COUNT_COSUMABLE" );
 				}
 				else
 				{
-					count = string.Empty;
+					countText = string.Empty;
 				}
 
-				txtCount.text = count.Replace( "%COUNT%", this.count.ToString() );
+				txtCount.text = countText.Replace( "%COUNT%", count.ToString() );
 			}
 			
 			SetActive( indicatorStackable, max < 0 || max > 1 );

@@ -187,10 +187,10 @@ namespace Store
 		{
 			Clear();
 			
-			int num = IngameStore.GetCategoryCount();
+			int numCategories = IngameStore.GetCategoryCount();
 			categories = new List<IapCategory>();
 			
-			for( int i = 0; i < num; i++ )
+			for( int i = 0; i < numCategories; i++ )
 			{
 				IapCategory category = IngameStore.GetCategory( i );
 			
