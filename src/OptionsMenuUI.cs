@@ -14,7 +14,7 @@ public class OptionsMenuUI : MonoBehaviour
     private float lockDuration = 0.7f;
 
     /// <summary>
-    /// lockCounter only counts down in the full state; in this file nothing else reads or sets it.
+    /// lockCounter only counts down in the full state; nothing else reads or sets it.
     /// </summary>
     void Update()
     {

@@ -31,8 +31,7 @@ namespace Store {
         public float sizeEntries = 190;
 
         /// <summary>
-        /// Mode and OnlineState are declared here but the shown code switches on IapCategoryType
-        /// instead.
+        /// Mode and OnlineState are not used here; SetMode switches on IapCategoryType instead.
         /// </summary>
         public enum Mode { undef, hidden, overview, category, item };
         public enum OnlineState { undef, offline, busy, online };
@@ -81,7 +80,7 @@ namespace Store {
             // initialize text fields
             OnCurrenciesUpdated(IngameStore.coins, IngameStore.diamonds, false);
 
-            // The handlers are added here and never removed in the shown code.
+            // The handlers are added here and never removed.
             IngameStore.OnCurrenciesUpdated += OnCurrenciesUpdated;
             IngameStore.OnPurchase += OnPurchase;
         }
